@@ -1,0 +1,24 @@
+using System.IO;
+using SmartPrintEngine;
+using Xunit;
+
+namespace SmartPrint.Tests
+{
+    public class AuthDataTests
+    {
+        [Fact]
+        public void StoredTokenIsEncryptedAndReadBack()
+        {
+            const string json = "{\"access_token\":\"abc123\",\"session_state\":\"s1\",\"authenticator\":\"a1\"}";
+
+            SmartPrintApiClient.AuthData = json;
+
+            string file = Path.Combine(Path.GetDirectoryName(typeof(SmartPrintApiClient).Assembly.Location), "data", "smartprint.data");
+            string stored = File.ReadAllText(file);
+            Assert.DoesNotContain("abc123", stored);
+            Assert.NotEqual(json, stored);
+            Assert.Equal("abc123", SmartPrintApiClient.AuthToken.AccessToken);
+            Assert.Equal("Bearer abc123", SmartPrintApiClient.AuthorizationHeader);
+        }
+    }
+}
