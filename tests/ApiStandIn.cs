@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using SmartPrintEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SmartPrint.Tests
+{
+    /// <summary>
+    /// Runs the API stand-in on a free loopback port, on the example queue or on a queue a test
+    /// writes beside it, and points SmartPrintApiClient at it.
+    /// </summary>
+    public sealed class ApiStandIn : IDisposable
+    {
+        public const string User = "printer@example.com";
+        public const string Password = "secret";
+        public const string AcceptedToken = "{\"access_token\":\"launch-token\",\"authenticator\":\"a1\"}";
+
+        private readonly Process _process;
+        private readonly List<string> _lines = new List<string>();
+
+        public ApiStandIn(string sitesJson = null)
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example");
+            string queueFile = Path.Combine(folder, "queue.json");
+            if (sitesJson != null)
+            {
+                queueFile = Path.Combine(folder, "test-queue.json");
+                File.WriteAllText(queueFile, "{ \"UserName\": \"" + User + "\", \"Password\": \"" + Password
+                    + "\", \"AcceptedTokens\": [\"launch-token\"], \"Sites\": " + sitesJson + " }");
+            }
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var started = new ManualResetEventSlim();
+            var startInfo = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"",
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SmartPrintApi.exe"), port, queueFile));
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardOutput = true;
+            _process = new Process() { StartInfo = startInfo };
+            _process.OutputDataReceived += (s, e) =>
+            {
+                lock (_lines) _lines.Add(e.Data);
+                started.Set();
+            };
+            _process.Start();
+            _process.BeginOutputReadLine();
+            Assert.True(started.Wait(20000), "the API stand-in did not start");
+
+            SmartPrintApiClient.ApiBaseUrl = "http://127.0.0.1:" + port;
+            SmartPrintApiClient.AuthData = AcceptedToken;
+        }
+
+        public string Log
+        {
+            get { lock (_lines) return string.Join("\n", _lines); }
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+        }
+
+        public static List<ProcessorEvent> Drain(SmartPrintProcessor processor)
+        {
+            var events = new List<ProcessorEvent>();
+            ProcessorEvent evt;
+            while ((evt = processor.NextEvent) != null)
+                events.Add(evt);
+            return events;
+        }
+
+        /// <summary>
+        /// Waits for the CUPS jobs made after the one given and returns what ipptool shows of each.
+        /// </summary>
+        public static List<string> PrintedJobs(int afterJob, int count)
+        {
+            var jobs = new List<string>();
+            for (int tries = 0; tries < 100 && jobs.Count < count; tries++)
+            {
+                Thread.Sleep(200);
+                jobs.Clear();
+                for (int job = afterJob + 1; job <= LastJob(); job++)
+                    jobs.Add(Run("ipptool", "-tv ipp://localhost/jobs/" + job + " get-job-attributes.test"));
+            }
+            return jobs;
+        }
+
+        public static int LastJob()
+        {
+            int last = 0;
+            foreach (Match m in Regex.Matches(Run("lpstat", "-W all -o"), @"-(\d+)\s"))
+                last = Math.Max(last, int.Parse(m.Groups[1].Value));
+            return last;
+        }
+
+        private static string Run(string program, string arguments)
+        {
+            var startInfo = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var process = Process.Start(startInfo))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+    }
+}
