@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading;
 using SmartPrintEngine;
 using Xunit;
@@ -79,41 +78,6 @@ namespace SmartPrint.Tests
             while ((evt = processor.NextEvent) != null)
                 events.Add(evt);
             return events;
-        }
-
-        /// <summary>
-        /// Waits for the CUPS jobs made after the one given and returns what ipptool shows of each.
-        /// </summary>
-        public static List<string> PrintedJobs(int afterJob, int count)
-        {
-            var jobs = new List<string>();
-            for (int tries = 0; tries < 100 && jobs.Count < count; tries++)
-            {
-                Thread.Sleep(200);
-                jobs.Clear();
-                for (int job = afterJob + 1; job <= LastJob(); job++)
-                    jobs.Add(Run("ipptool", "-tv ipp://localhost/jobs/" + job + " get-job-attributes.test"));
-            }
-            return jobs;
-        }
-
-        public static int LastJob()
-        {
-            int last = 0;
-            foreach (Match m in Regex.Matches(Run("lpstat", "-W all -o"), @"-(\d+)\s"))
-                last = Math.Max(last, int.Parse(m.Groups[1].Value));
-            return last;
-        }
-
-        private static string Run(string program, string arguments)
-        {
-            var startInfo = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var process = Process.Start(startInfo))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
         }
     }
 }

@@ -13,12 +13,28 @@ namespace SmartPrint.Tests
 
             SmartPrintApiClient.AuthData = json;
 
-            string file = Path.Combine(Path.GetDirectoryName(typeof(SmartPrintApiClient).Assembly.Location), "data", "smartprint.data");
-            string stored = File.ReadAllText(file);
+            string stored = File.ReadAllText(AuthFile);
             Assert.DoesNotContain("abc123", stored);
             Assert.NotEqual(json, stored);
             Assert.Equal("abc123", SmartPrintApiClient.AuthToken.AccessToken);
             Assert.Equal("Bearer abc123", SmartPrintApiClient.AuthorizationHeader);
+            Assert.True(SmartPrintApiClient.IsAuthTokenValid);
+        }
+
+        [Fact]
+        public void WithoutStoredAccessTokenTheTokenIsNotValid()
+        {
+            SmartPrintApiClient.AuthData = "{\"session_state\":\"s1\"}";
+            Assert.False(SmartPrintApiClient.IsAuthTokenValid);
+
+            SmartPrintApiClient.AuthData = "";
+            File.Delete(AuthFile);
+            Assert.False(SmartPrintApiClient.IsAuthTokenValid);
+        }
+
+        private static string AuthFile
+        {
+            get { return Path.Combine(Path.GetDirectoryName(typeof(SmartPrintApiClient).Assembly.Location), "data", "smartprint.data"); }
         }
     }
 }

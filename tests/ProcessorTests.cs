@@ -12,7 +12,7 @@ namespace SmartPrint.Tests
         {
             using (var api = new ApiStandIn())
             {
-                int lastJob = ApiStandIn.LastJob();
+                int lastJob = Cups.LastJob();
                 var processor = new SmartPrintProcessor();
                 processor.Start();
                 processor.Stop();
@@ -23,7 +23,7 @@ namespace SmartPrint.Tests
                 Assert.Contains("notes.txt Unsupported", api.Log);
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.FileNotSupported);
                 Assert.DoesNotContain(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred);
-                var jobs = ApiStandIn.PrintedJobs(lastJob, 2);
+                var jobs = Cups.PrintedJobs(lastJob, 2);
                 Assert.Equal(2, jobs.Count);
                 Assert.Contains(jobs, j => j.Contains("_letter.pdf"));
                 Assert.Contains(jobs, j => j.Contains("_invoice.pdf"));

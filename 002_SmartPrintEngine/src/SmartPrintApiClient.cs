@@ -143,9 +143,7 @@ namespace SmartPrintEngine
         {
             get
             {
-                // This always returns true, so Login returns true whenever the upload does not
-                // throw.
-                return true;
+                return AuthToken != null && !string.IsNullOrEmpty(AuthToken.AccessToken);
             }
         }
 
