@@ -283,9 +283,7 @@ namespace SmartPrintInstaller
 
                     using (Stream stream = assembly.GetManifestResourceStream(specname))
                     {
-                        // OpenWrite does not truncate: when the new file is shorter than the
-                        // existing one, trailing bytes of the old file remain.
-                        using (FileStream fileWriter = File.OpenWrite(destpath))
+                        using (FileStream fileWriter = File.Create(destpath))
                         {
                             byte[] buffer = new byte[32 * 1024];
                             int bytesRead;
