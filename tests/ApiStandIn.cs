@@ -71,8 +71,13 @@ namespace SmartPrint.Tests
             _process.WaitForExit();
         }
 
-        public static List<ProcessorEvent> Drain(SmartPrintProcessor processor)
+        /// <summary>
+        /// One pass of the processor as a window drives it: Start(), then every event it published.
+        /// </summary>
+        public static List<ProcessorEvent> Run(SmartPrintProcessor processor)
         {
+            processor.Start();
+            processor.Stop();
             var events = new List<ProcessorEvent>();
             ProcessorEvent evt;
             while ((evt = processor.NextEvent) != null)

@@ -14,9 +14,7 @@ namespace SmartPrint.Tests
             {
                 int lastJob = Cups.LastJob();
                 var processor = new SmartPrintProcessor();
-                processor.Start();
-                processor.Stop();
-                var events = ApiStandIn.Drain(processor);
+                var events = ApiStandIn.Run(processor);
 
                 Assert.Contains("letter.pdf Done", api.Log);
                 Assert.Contains("invoice.pdf Done", api.Log);
@@ -36,9 +34,7 @@ namespace SmartPrint.Tests
             using (var api = new ApiStandIn("[{ \"SiteId\": 1, \"Name\": \"Office\", \"Documents\": [{ \"File\": \"letter.pdf\", \"Converting\": 10 }] }]"))
             {
                 var processor = new SmartPrintProcessor();
-                processor.Start();
-                processor.Stop();
-                var events = ApiStandIn.Drain(processor);
+                var events = ApiStandIn.Run(processor);
 
                 Assert.Contains("letter.pdf Pending", api.Log);
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred
@@ -53,9 +49,7 @@ namespace SmartPrint.Tests
             {
                 SmartPrintApiClient.AuthData = "{\"access_token\":\"refused\"}";
                 var processor = new SmartPrintProcessor();
-                processor.Start();
-                processor.Stop();
-                var events = ApiStandIn.Drain(processor);
+                var events = ApiStandIn.Run(processor);
 
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred);
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.AuthenticationFailed);
@@ -68,9 +62,7 @@ namespace SmartPrint.Tests
             using (var api = new ApiStandIn("[{ \"SiteId\": 2, \"Name\": \"Secure\", \"MFAProviderId\": 1, \"Pin\": \"4321\", \"Documents\": [{ \"File\": \"letter.pdf\" }] }]"))
             {
                 var processor = new SmartPrintProcessor();
-                processor.Start();
-                processor.Stop();
-                var events = ApiStandIn.Drain(processor);
+                var events = ApiStandIn.Run(processor);
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.AuthenticationFailed);
                 Assert.DoesNotContain(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred);
                 Assert.Equal(MFAProviderType.Email, processor.SelectedSite.MFAProviderId);
@@ -80,8 +72,7 @@ namespace SmartPrint.Tests
                 Assert.False(client.MfaSiteAuthentication(new MFAValidateData() { Pin = "0000", Provider = MFAProviderType.Email, MFAAuthenticationData = authenticator }));
                 Assert.True(client.MfaSiteAuthentication(new MFAValidateData() { Pin = "4321", Provider = MFAProviderType.Email, MFAAuthenticationData = authenticator }));
 
-                processor.Start();
-                processor.Stop();
+                ApiStandIn.Run(processor);
                 Assert.Contains("letter.pdf Done", api.Log);
             }
         }
@@ -96,7 +87,7 @@ namespace SmartPrint.Tests
                 Assert.Throws<WebException>(() => SmartPrintApiClient.Login(ApiStandIn.User, "wrong"));
                 Assert.Equal("refused", SmartPrintApiClient.AuthToken.AccessToken);
 
-                SmartPrintApiClient.Login(ApiStandIn.User, ApiStandIn.Password);
+                Assert.True(SmartPrintApiClient.Login(ApiStandIn.User, ApiStandIn.Password));
                 string token = SmartPrintApiClient.AuthToken.AccessToken;
                 Assert.NotEqual("refused", token);
 
