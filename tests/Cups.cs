@@ -21,7 +21,8 @@ namespace SmartPrint.Tests
             {
                 Thread.Sleep(200);
                 jobs.Clear();
-                for (int job = afterJob + 1; job <= LastJob(); job++)
+                int lastJob = LastJob();
+                for (int job = afterJob + 1; job <= lastJob; job++)
                     jobs.Add(Run("ipptool", "-tv ipp://localhost/jobs/" + job + " get-job-attributes.test"));
             }
             return jobs;
