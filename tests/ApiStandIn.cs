@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -60,9 +61,22 @@ namespace SmartPrint.Tests
             SmartPrintApiClient.AuthData = AcceptedToken;
         }
 
-        public string Log
+        /// <summary>
+        /// Whether the stand-in wrote a line holding the text; its output reaches the test a little
+        /// after the call it tells of, so this waits for it a while.
+        /// </summary>
+        public bool Logged(string text)
         {
-            get { lock (_lines) return string.Join("\n", _lines); }
+            for (int tries = 0; tries < 50; tries++)
+            {
+                lock (_lines)
+                {
+                    if (_lines.Any(line => line != null && line.Contains(text)))
+                        return true;
+                }
+                Thread.Sleep(100);
+            }
+            return false;
         }
 
         public void Dispose()

@@ -16,9 +16,9 @@ namespace SmartPrint.Tests
                 var processor = new SmartPrintProcessor();
                 var events = ApiStandIn.Run(processor);
 
-                Assert.Contains("letter.pdf Done", api.Log);
-                Assert.Contains("invoice.pdf Done", api.Log);
-                Assert.Contains("notes.txt Unsupported", api.Log);
+                Assert.True(api.Logged("letter.pdf Done"));
+                Assert.True(api.Logged("invoice.pdf Done"));
+                Assert.True(api.Logged("notes.txt Unsupported"));
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.FileNotSupported);
                 Assert.DoesNotContain(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred);
                 var jobs = Cups.PrintedJobs(lastJob, 2);
@@ -36,7 +36,7 @@ namespace SmartPrint.Tests
                 var processor = new SmartPrintProcessor();
                 var events = ApiStandIn.Run(processor);
 
-                Assert.Contains("letter.pdf Pending", api.Log);
+                Assert.True(api.Logged("letter.pdf Pending"));
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred
                     && e.Message == "File conversion is still in progress.");
             }
@@ -73,7 +73,7 @@ namespace SmartPrint.Tests
                 Assert.True(client.MfaSiteAuthentication(new MFAValidateData() { Pin = "4321", Provider = MFAProviderType.Email, MFAAuthenticationData = authenticator }));
 
                 ApiStandIn.Run(processor);
-                Assert.Contains("letter.pdf Done", api.Log);
+                Assert.True(api.Logged("letter.pdf Done"));
             }
         }
 
