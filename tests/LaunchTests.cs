@@ -37,11 +37,19 @@ namespace SmartPrint.Tests
             Assert.Equal(ApiBaseUrlIn(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SmartPrint.exe.config")), apiBase);
         }
 
+        [Fact]
+        public void LinkToAnotherHostKeepsTheSavedApiBase()
+        {
+            string apiBase = Launch("smartprint://launcher?url=http://127.0.0.1:5999/v2", "smartprint://launcher?url=http://elsewhere.example/");
+
+            Assert.Equal("http://127.0.0.1:5999/v2", apiBase);
+        }
+
         /// <summary>
-        /// Runs Program.ProcessParameter, as Main does, in an application domain whose config file
-        /// is a scratch copy of SmartPrint.exe.config; returns the ApiBaseUrl that copy then holds.
+        /// Runs Program.ProcessParameter on each link, as Main does, in an application domain whose
+        /// config file is a scratch copy of SmartPrint.exe.config; returns the ApiBaseUrl it then holds.
         /// </summary>
-        private static string Launch(string link)
+        private static string Launch(params string[] links)
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
             string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
@@ -49,7 +57,7 @@ namespace SmartPrint.Tests
             try
             {
                 var domain = AppDomain.CreateDomain("SmartPrint", null, new AppDomainSetup() { ApplicationBase = baseDir, ConfigurationFile = config });
-                domain.SetData("link", link);
+                domain.SetData("links", links);
                 domain.DoCallBack(ProcessParameter);
                 AppDomain.Unload(domain);
                 return ApiBaseUrlIn(config);
@@ -68,9 +76,10 @@ namespace SmartPrint.Tests
 
         private static void ProcessParameter()
         {
-            typeof(PrintForm).Assembly.GetType("SmartPrint.Program")
-                .GetMethod("ProcessParameter", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new[] { AppDomain.CurrentDomain.GetData("link") });
+            foreach (string link in (string[])AppDomain.CurrentDomain.GetData("links"))
+                typeof(PrintForm).Assembly.GetType("SmartPrint.Program")
+                    .GetMethod("ProcessParameter", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { link });
         }
     }
 }

@@ -39,6 +39,10 @@ namespace SmartPrint.Tests
             Assert.Contains("media (keyword) = letter", job);
             Assert.Contains("landscape (boolean) = true", job);
             Assert.Contains("fit-to-page (boolean) = true", job);
+
+            lastJob = Cups.LastJob();
+            DocumentPrinter.PrintDocument(file, PrinterName);
+            Assert.Single(Cups.PrintedJobs(lastJob, 1));
         }
     }
 }

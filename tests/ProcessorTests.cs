@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using SmartPrintEngine;
 using Xunit;
 
@@ -39,6 +40,22 @@ namespace SmartPrint.Tests
                 Assert.True(api.Logged("letter.pdf Pending"));
                 Assert.Contains(events, e => e.EventType == ProcessorEventTypes.ErrorOccurred
                     && e.Message == "File conversion is still in progress.");
+            }
+        }
+
+        [Fact]
+        public void StopDuringARunLeavesTheSitesLaterDocumentsPending()
+        {
+            using (var api = new ApiStandIn("[{ \"SiteId\": 1, \"Name\": \"Office\", \"Documents\": [{ \"File\": \"letter.pdf\", \"Converting\": 1 }, { \"File\": \"invoice.pdf\" }] }]"))
+            {
+                var processor = new SmartPrintProcessor();
+                var run = Task.Run(() => processor.Start());
+                Assert.True(api.Logged("letter.pdf converting"));
+                processor.Stop();
+                run.Wait();
+
+                Assert.True(api.Logged("letter.pdf Done"));
+                Assert.False(api.Logged("invoice.pdf PickUp"));
             }
         }
 

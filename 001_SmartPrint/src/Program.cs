@@ -56,7 +56,12 @@ namespace SmartPrint
                 if (param["url"] != null)
                 {
                     Uri apiUrl = null;
-                    if (Uri.TryCreate(param["url"], UriKind.Absolute, out apiUrl))
+                    Uri currentUrl = null;
+                    // Once an API base is set, a link may change it only on the same host, so no
+                    // page can send the stored token elsewhere.
+                    if (Uri.TryCreate(param["url"], UriKind.Absolute, out apiUrl)
+                        && (!Uri.TryCreate(SmartPrintApiClient.ApiBaseUrl, UriKind.Absolute, out currentUrl)
+                            || string.Equals(apiUrl.Host, currentUrl.Host, StringComparison.OrdinalIgnoreCase)))
                     {
                         SmartPrintApiClient.ApiBaseUrl = param["url"].TrimEnd('/');
                         UpdateAppSettings("ApiBaseUrl", SmartPrintApiClient.ApiBaseUrl);

@@ -88,9 +88,8 @@ namespace SmartPrintEngine
             LaunchPrinter(filename, arguments.ToString());
         }
 
-        public static void PrintDocument(string filename, bool printerName)
+        public static void PrintDocument(string filename, string printerName)
         {
-            // The bool is formatted into the printer slot, so it becomes "True" or "False" there.
             string arguments = string.Format("-exit-when-done -silent -print-to \"{0}\" \"{1}\" ", printerName, filename);
             LaunchPrinter(filename, arguments);
         }
@@ -176,9 +175,8 @@ namespace SmartPrintEngine
             {
                 if (!string.IsNullOrEmpty(filename))
                 {
-                    // The ".bat" suffix is needed so the shell runs the file; the empty temp file
-                    // that GetTempFileName creates is left behind.
-                    string batFile = Path.GetTempFileName() + ".bat";
+                    // The ".bat" suffix is needed so the shell runs the file.
+                    string batFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".bat");
                     using (StreamWriter sw = new StreamWriter(batFile))
                     {
                         sw.WriteLine("timeout /t 60 /nobreak ");

@@ -89,9 +89,18 @@ namespace SmartPrintEngine
 
         private void _processTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (this.Status != PrintStatus.Paused)
+            // A tick that comes while a run holds the lock (the timer restarted by Resume or
+            // CancelAllDocuments) is skipped.
+            if (this.Status != PrintStatus.Paused && System.Threading.Monitor.TryEnter(_thisBlock))
             {
-                this.TryPrintNextDocument();
+                try
+                {
+                    this.TryPrintNextDocument();
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(_thisBlock);
+                }
             }
 
         }
@@ -129,7 +138,7 @@ namespace SmartPrintEngine
             try
             {
                 // The timer is stopped so elapsed ticks cannot overlap a run; the finally block
-                // restarts it.
+                // restarts it unless the processor was paused or stopped.
                 this._processTimer.Stop();
                 this.CurrentFileName = string.Empty;
 
@@ -178,8 +187,8 @@ namespace SmartPrintEngine
 
                         if (item.PendingCount > 0)
                         {
-                            // Recursion drains the site; every level's finally restarts the timer,
-                            // and a long queue grows the stack.
+                            // Recursion drains the site; every level's finally restarts the timer
+                            // unless paused, and a long queue grows the stack.
                             this.TryPrintNextDocument();
                         }
                         else
@@ -227,7 +236,10 @@ namespace SmartPrintEngine
             }
             finally
             {
-                this._processTimer.Start(); // resume
+                if (this.Status != PrintStatus.Paused)
+                {
+                    this._processTimer.Start(); // resume
+                }
             }
         }
 
@@ -381,9 +393,13 @@ namespace SmartPrintEngine
         public void Start()
         {
             Logger.Log("Started.", "INFO");
+            this.Status = PrintStatus.Ready;
             // Runs on the caller's thread; the finally block in TryPrintNextDocument then starts
             // the timer.
-            this.TryPrintNextDocument();
+            lock (_thisBlock)
+            {
+                this.TryPrintNextDocument();
+            }
         }
 
         public void Resume()
@@ -397,6 +413,7 @@ namespace SmartPrintEngine
         {
             Logger.Log("Stopped.", "INFO");
             _processTimer.Stop();
+            this.Status = PrintStatus.Paused;
             this.IsBusy = false;
         }
 

@@ -5,9 +5,11 @@ namespace IWshRuntimeLibrary
 {
     /// <summary>
     /// A minimal local declaration of the Windows Script Host shortcut interface; TypeIdentifier
-    /// lets it stand for the COM type by its GUID.
+    /// lets it stand for the COM type by its GUID. Calls go through IDispatch by DispId, so the
+    /// members left out shift nothing.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("FullName")]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
     [TypeIdentifier]

@@ -315,9 +315,7 @@ namespace SmartPrintInstaller
             }
             catch(Exception ex)
             {
-                // Errors are reported with the error flag false, and Install only finds out about
-                // a failure through the missing-executable check.
-                this.DisplayInstallationStatus(ex.Message, false);
+                this.DisplayInstallationStatus(ex.Message, true);
             }
         }
 
@@ -332,8 +330,7 @@ namespace SmartPrintInstaller
                     theKey.SetValue("DisplayVersion", Installer.ProgramVersion);
                     theKey.SetValue("Version", this.GetInstallerVersion());
                     theKey.SetValue("Publisher", Installer.ProgramPublisher);
-                    // The ", 1" suffix selects an icon index inside the named file.
-                    string icofile = UninstallFile + ", 1";
+                    string icofile = ApplicationIconFile;
                     theKey.SetValue("DisplayIcon", icofile);
                     theKey.SetValue("NoModify", 1, Microsoft.Win32.RegistryValueKind.DWord);
                     // The "-u" argument is accepted here as well.
@@ -484,9 +481,7 @@ namespace SmartPrintInstaller
 
                 using (RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser)
                 {
-                    // DeleteSubKeyTree throws when the key is absent; the catch then also skips
-                    // the protocol removal below.
-                    localMachine.DeleteSubKeyTree(this.UninstallRegistryKey);
+                    localMachine.DeleteSubKeyTree(this.UninstallRegistryKey, false);
                 }
 
                 using (RegistryKey localMachine = Microsoft.Win32.Registry.ClassesRoot)
