@@ -11,4 +11,4 @@ api=$!
 trap 'kill $api' EXIT
 sleep 1
 auth='%7B%22access_token%22%3A%22launch-token%22%2C%22authenticator%22%3A%22example%22%7D'
-mono 001_SmartPrint/bin/Debug/net48/SmartPrint.exe "smartprint://launcher?auth=$auth&url=http://127.0.0.1:$port&debug=1"
+mono SmartPrint/bin/Debug/net48/SmartPrint.exe "smartprint://launcher?auth=$auth&url=http://127.0.0.1:$port&debug=1"
