@@ -38,10 +38,10 @@ namespace SmartPrintEngine
         {
             get
             {
-                var pritnerApp = ConfigurationManager.AppSettings["PrinterApp"];
+                var printerApp = ConfigurationManager.AppSettings["PrinterApp"];
                 // A bare file name is allowed; DocumentPrinter searches several directories for
                 // it.
-                return pritnerApp ?? "SumatraPDF.exe";
+                return printerApp ?? "SumatraPDF.exe";
             }
         }
     }

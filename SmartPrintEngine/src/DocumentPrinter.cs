@@ -85,7 +85,7 @@ namespace SmartPrintEngine
         public static void PrintDocument(string filename)
         {
             string arguments = string.Format("-exit-when-done -print-dialog \"{0}\" ", filename);
-            LaunchPrinter(filename, arguments.ToString());
+            LaunchPrinter(filename, arguments);
         }
 
         public static void PrintDocument(string filename, string printerName)
@@ -105,32 +105,32 @@ namespace SmartPrintEngine
             if (!File.Exists(ret))
             {
                 // look from current engine's dir
-                var path1 = Path.Combine(Environment.CurrentDirectory, Path.GetFileName(ret));
-                if (File.Exists(path1))
+                var currentDirectoryPath = Path.Combine(Environment.CurrentDirectory, Path.GetFileName(ret));
+                if (File.Exists(currentDirectoryPath))
                 {
-                    return path1;
+                    return currentDirectoryPath;
                 }
                 
                 // look from SmartPrintEngine's dir
                 string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
-                string path = Path.Combine(dir, Path.GetFileName(ret));
-                if (File.Exists(path))
+                string codeBasePath = Path.Combine(dir, Path.GetFileName(ret));
+                if (File.Exists(codeBasePath))
                 {
-                    return path;
+                    return codeBasePath;
                 }
 
                 // or look from current application's dir
                 dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string path2 = Path.Combine(dir, Path.GetFileName(ret));
-                if (File.Exists(path2))
+                string locationPath = Path.Combine(dir, Path.GetFileName(ret));
+                if (File.Exists(locationPath))
                 {
-                    return path2;
+                    return locationPath;
                 }
 
-                var path3 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(ret));
-                if (File.Exists(path3))
+                var baseDirectoryPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(ret));
+                if (File.Exists(baseDirectoryPath))
                 {
-                    return path3;
+                    return baseDirectoryPath;
                 }
                 
             }
@@ -142,14 +142,14 @@ namespace SmartPrintEngine
 
         private static void LaunchPrinter(string fileToPrint, string arguments)
         {
-            string document = ResolvePrinterApplicationPath();
+            string printerApp = ResolvePrinterApplicationPath();
 
-            if (!File.Exists(document))
-                throw new FileNotFoundException(string.Format("The printer application {0} cannot be found.", document));
+            if (!File.Exists(printerApp))
+                throw new FileNotFoundException(string.Format("The printer application {0} cannot be found.", printerApp));
 
             try
             {
-                var startInfo = new ProcessStartInfo(document, arguments);
+                var startInfo = new ProcessStartInfo(printerApp, arguments);
                 startInfo.CreateNoWindow = false;
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 

@@ -23,17 +23,14 @@ namespace SmartPrintEngine
                 // the day it started.
                 if (string.IsNullOrEmpty(_logFile))
                 {
-                    if (string.IsNullOrEmpty(_logFile))
-                    {
-                        string dir = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
-                        dir = Path.Combine(dir, "logs");
+                    string dir = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
+                    dir = Path.Combine(dir, "logs");
 
-                        if (!Directory.Exists(dir))
-                            Directory.CreateDirectory(dir);
+                    if (!Directory.Exists(dir))
+                        Directory.CreateDirectory(dir);
 
-                        // The date in the file name is UTC, for example smartprint-2024-01-31.log.
-                        _logFile = Path.Combine(dir, "smartprint-" + DateTime.UtcNow.ToString("yyyy-MM-dd") + ".log");
-                    }
+                    // The date in the file name is UTC, for example smartprint-2024-01-31.log.
+                    _logFile = Path.Combine(dir, "smartprint-" + DateTime.UtcNow.ToString("yyyy-MM-dd") + ".log");
                 }
                 return _logFile;
             }

@@ -16,8 +16,8 @@ namespace SmartPrintEngine
 			var collection = new List<Printer>();
 			// Queries WMI; each row becomes a Printer, and a null Default or Network becomes false
 			// through Convert.
-			ManagementObjectSearcher objOSDetails = new ManagementObjectSearcher("SELECT * from Win32_Printer");
-			foreach (ManagementObject printer in objOSDetails.Get())
+			ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * from Win32_Printer");
+			foreach (ManagementObject printer in searcher.Get())
 			{
 				var item = new Printer();
 				item.Name = Convert.ToString(printer.GetPropertyValue("Name"));

@@ -265,7 +265,7 @@ namespace SmartPrintEngine
             Logger.Log("  Setting print status to: " + status.ToString(), "INFO");
 
             // The response is not used; failures reach the caller only as WebException.
-            string json = this.Put(url, request);
+            this.Put(url, request);
         }
 
 

@@ -46,7 +46,7 @@ namespace SmartPrintEngine
         private IList<PrintQueueSiteInfo> _sites;
         private SmartPrintApiClient _printApi;
         private System.Timers.Timer _processTimer;
-        private object _thisBlock = new object();
+        private object _processLock = new object();
         private int _idleCount;
 
         public SmartPrintProcessor()
@@ -58,7 +58,7 @@ namespace SmartPrintEngine
             this._processTimer = new System.Timers.Timer();
             this._processTimer.AutoReset = true;
             // The timer is created stopped; Start or Resume runs it.
-            this._processTimer.Interval = (double)Config.FetchItemInterval;
+            this._processTimer.Interval = Config.FetchItemInterval;
             this._processTimer.Elapsed += _processTimer_Elapsed;
             this._processTimer.Stop();
         }
@@ -91,7 +91,7 @@ namespace SmartPrintEngine
         {
             // A tick that comes while a run holds the lock (the timer restarted by Resume or
             // CancelAllDocuments) is skipped.
-            if (this.Status != PrintStatus.Paused && System.Threading.Monitor.TryEnter(_thisBlock))
+            if (this.Status != PrintStatus.Paused && System.Threading.Monitor.TryEnter(_processLock))
             {
                 try
                 {
@@ -99,7 +99,7 @@ namespace SmartPrintEngine
                 }
                 finally
                 {
-                    System.Threading.Monitor.Exit(_thisBlock);
+                    System.Threading.Monitor.Exit(_processLock);
                 }
             }
 
@@ -206,12 +206,12 @@ namespace SmartPrintEngine
             catch (WebException webex)
             {
                 string mfaHeader = string.Empty;
-                WebHeaderCollection respondHeaders = webex.Response?.Headers;
-                HttpStatusCode? responseStatusCde = (webex.Response as HttpWebResponse)?.StatusCode;
+                WebHeaderCollection responseHeaders = webex.Response?.Headers;
+                HttpStatusCode? responseStatusCode = (webex.Response as HttpWebResponse)?.StatusCode;
                 // An MFA requirement is detected only on a 401 that carries this header.
-                if (responseStatusCde == HttpStatusCode.Unauthorized && (respondHeaders?.HasKeys() ?? false))
+                if (responseStatusCode == HttpStatusCode.Unauthorized && (responseHeaders?.HasKeys() ?? false))
                 {
-                    mfaHeader = respondHeaders["X-BravaNor-MFA-RequiresOneOf"];
+                    mfaHeader = responseHeaders["X-BravaNor-MFA-RequiresOneOf"];
                 }
 
                 if (!string.IsNullOrEmpty(mfaHeader))
@@ -222,7 +222,7 @@ namespace SmartPrintEngine
                 {
                     this.PublishEvent(ProcessorEventTypes.ErrorOccurred, webex.Message);
 
-                    this.HandleWebExeption(webex.Response);
+                    this.HandleWebException(webex.Response);
 
                 }
                 // Logging reads the response body, so it stays after the checks that use the
@@ -243,7 +243,7 @@ namespace SmartPrintEngine
             }
         }
 
-        private void HandleWebExeption(WebResponse response)
+        private void HandleWebException(WebResponse response)
         {
             if ((response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
             {
@@ -258,7 +258,7 @@ namespace SmartPrintEngine
             var filepath = "";
             try
             {
-                lock (_thisBlock)
+                lock (_processLock)
                 {
                     // The constructor always sets PrinterSettings, so this check matters only when
                     // a caller assigns null.
@@ -280,7 +280,7 @@ namespace SmartPrintEngine
                     this.IsBusy = true;
 
                     // get the temp directory for this app
-                    var tempFilePath = System.IO.Path.Combine(
+                    var tempDirectory = System.IO.Path.Combine(
                         System.IO.Path.GetTempPath(),
                         "SmartPrint"
                     );
@@ -292,14 +292,14 @@ namespace SmartPrintEngine
                     var tempFile = $"{DateTime.Now.ToString("yyMMddHHmmssff")}_{fileName}";
 
                     // create the path if it doesn't exist
-                    if (!System.IO.Directory.Exists(tempFilePath))
+                    if (!System.IO.Directory.Exists(tempDirectory))
                     {
-                        System.IO.Directory.CreateDirectory(tempFilePath);
+                        System.IO.Directory.CreateDirectory(tempDirectory);
                     }
 
                     // determine the filepath to write to - note: there is a chance we will overwrite a 
                     // file, but collisions are unlikely
-                    filepath = System.IO.Path.Combine(tempFilePath, tempFile);
+                    filepath = System.IO.Path.Combine(tempDirectory, tempFile);
 
                     // The status moves PickUp, then Printing, then Done or Error; each call can
                     // throw and send control to the catch blocks.
@@ -396,7 +396,7 @@ namespace SmartPrintEngine
             this.Status = PrintStatus.Ready;
             // Runs on the caller's thread; the finally block in TryPrintNextDocument then starts
             // the timer.
-            lock (_thisBlock)
+            lock (_processLock)
             {
                 this.TryPrintNextDocument();
             }
