@@ -59,7 +59,7 @@ namespace SmartPrint.Tests
             Assert.Contains("TargetPath=" + Path.Combine(Folder, "SmartPrint.exe"), File.ReadAllText(ProgramsShortcut));
             Assert.Equal(File.ReadAllText(ProgramsShortcut), File.ReadAllText(DesktopShortcut));
 
-            Assert.Throws<ApplicationAlreadyInstalledException>(() => _installer.DetecInstallation());
+            Assert.Throws<ApplicationAlreadyInstalledException>(() => _installer.DetectInstallation());
         }
 
         [Fact]

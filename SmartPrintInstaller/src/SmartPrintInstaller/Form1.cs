@@ -29,7 +29,7 @@ namespace SmartPrintInstaller
             try
             {
                 _installer.DetectRunningInstance();
-                _installer.DetecInstallation();
+                _installer.DetectInstallation();
             }
             catch (ApplicationAlreadyRunningException)
             {

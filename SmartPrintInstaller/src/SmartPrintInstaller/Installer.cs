@@ -143,18 +143,18 @@ namespace SmartPrintInstaller
         /// ApplicationAlreadyInstalledException. Returns quietly when the executable or the stored
         /// version is missing.
         /// </summary>
-        public void DetecInstallation()
+        public void DetectInstallation()
         {
             if (!File.Exists(this.ExecutableFile)) return;
 
-            using (RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser)
+            using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser)
             {
                 // CreateSubKey opens the key for writing and creates it when absent, so detection
                 // itself can leave an empty uninstall key.
-                RegistryKey theKey = localMachine.CreateSubKey(this.UninstallRegistryKey);
-                if (theKey != null)
+                RegistryKey uninstallKey = currentUser.CreateSubKey(this.UninstallRegistryKey);
+                if (uninstallKey != null)
                 {
-                    string versionText = theKey.GetValue("Version") as string;
+                    string versionText = uninstallKey.GetValue("Version") as string;
                     if (!string.IsNullOrEmpty(versionText))
                     {
                         // Version parsing throws on text like "1.1 beta", and that exception
@@ -227,12 +227,11 @@ namespace SmartPrintInstaller
                     this.DisplayInstallationStatus("Installing application shortcuts...", false);
                     this.InstallShortcuts();
 
-                    string version = this.GetInstallerVersion();
-                    this.DisplayInstallationStatus(string.Format("Installation completed."), false);
+                    this.DisplayInstallationStatus("Installation completed.", false);
                 }
                 else //copying failed.
                 {
-                    this.DisplayInstallationStatus(string.Format("Error in installing application files."), true);
+                    this.DisplayInstallationStatus("Error in installing application files.", true);
                 }
                
             }
@@ -261,27 +260,27 @@ namespace SmartPrintInstaller
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 string[] resourceNames = assembly.GetManifestResourceNames();
 
-                foreach (string specname in resourceNames)
+                foreach (string resourceName in resourceNames)
                 {
-                    if (specname.EndsWith(".resources"))
+                    if (resourceName.EndsWith(".resources"))
                     {
                         continue;
                     }
 
-                    if (specname.EndsWith(".manifest"))
+                    if (resourceName.EndsWith(".manifest"))
                     {
                         continue;
                     }
 
-                    string filepath = specname;
-                    if (specname.StartsWith("SmartPrintInstaller.Files."))
-                        filepath = filepath.Replace("SmartPrintInstaller.Files.", "");
+                    string fileName = resourceName;
+                    if (resourceName.StartsWith("SmartPrintInstaller.Files."))
+                        fileName = fileName.Replace("SmartPrintInstaller.Files.", "");
 
-                    this.DisplayInstallationStatus(string.Format("Installing {0}...", filepath), false);
+                    this.DisplayInstallationStatus(string.Format("Installing {0}...", fileName), false);
 
-                    string destpath = Path.Combine(InstallationFolder, filepath);
+                    string destpath = Path.Combine(InstallationFolder, fileName);
 
-                    using (Stream stream = assembly.GetManifestResourceStream(specname))
+                    using (Stream stream = assembly.GetManifestResourceStream(resourceName))
                     {
                         using (FileStream fileWriter = File.Create(destpath))
                         {
@@ -321,21 +320,20 @@ namespace SmartPrintInstaller
 
         private void InstallRegistryKeys()
         {
-            using (RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser)
+            using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser)
             {
-                RegistryKey theKey = localMachine.CreateSubKey(this.UninstallRegistryKey);
-                if (theKey != null)
+                RegistryKey uninstallKey = currentUser.CreateSubKey(this.UninstallRegistryKey);
+                if (uninstallKey != null)
                 {
-                    theKey.SetValue("DisplayName", ProgramName);
-                    theKey.SetValue("DisplayVersion", Installer.ProgramVersion);
-                    theKey.SetValue("Version", this.GetInstallerVersion());
-                    theKey.SetValue("Publisher", Installer.ProgramPublisher);
-                    string icofile = ApplicationIconFile;
-                    theKey.SetValue("DisplayIcon", icofile);
-                    theKey.SetValue("NoModify", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                    uninstallKey.SetValue("DisplayName", ProgramName);
+                    uninstallKey.SetValue("DisplayVersion", Installer.ProgramVersion);
+                    uninstallKey.SetValue("Version", this.GetInstallerVersion());
+                    uninstallKey.SetValue("Publisher", Installer.ProgramPublisher);
+                    uninstallKey.SetValue("DisplayIcon", ApplicationIconFile);
+                    uninstallKey.SetValue("NoModify", 1, Microsoft.Win32.RegistryValueKind.DWord);
                     // The "-u" argument is accepted here as well.
-                    theKey.SetValue("UninstallString", string.Format(@"""{0}"" -u", UninstallFile));
-                    theKey.Close();
+                    uninstallKey.SetValue("UninstallString", string.Format(@"""{0}"" -u", UninstallFile));
+                    uninstallKey.Close();
                 }
             }
 
@@ -349,33 +347,33 @@ namespace SmartPrintInstaller
         /// </summary>
         private void InstallSmartPrintProtocol()
         {
-            using (RegistryKey localMachine = Registry.CurrentUser)
+            using (RegistryKey currentUser = Registry.CurrentUser)
             {
-                RegistryKey rkPDR = localMachine.CreateSubKey(@"Software\Classes\" + ProgramID.ToLower());
-                rkPDR.SetValue("URL Protocol", string.Empty);
-                rkPDR.SetValue(null, "URL:" + ProgramID.ToLower() + " Protocol"); //Default
+                RegistryKey protocolKey = currentUser.CreateSubKey(@"Software\Classes\" + ProgramID.ToLower());
+                protocolKey.SetValue("URL Protocol", string.Empty);
+                protocolKey.SetValue(null, "URL:" + ProgramID.ToLower() + " Protocol"); //Default
 
-                RegistryKey rkDefIcon = rkPDR.CreateSubKey("DefaultIcon");
-                if (rkDefIcon != null)
+                RegistryKey subKey = protocolKey.CreateSubKey("DefaultIcon");
+                if (subKey != null)
                 {
-                    rkDefIcon.SetValue("", this.ExecutableFile + ", 1");
-                    rkDefIcon.Close();
+                    subKey.SetValue("", this.ExecutableFile + ", 1");
+                    subKey.Close();
                 }
 
-                rkDefIcon = rkPDR.CreateSubKey("shell");
-                if (rkDefIcon != null)
+                subKey = protocolKey.CreateSubKey("shell");
+                if (subKey != null)
                 {
-                    rkDefIcon.SetValue(null, "open");
-                    rkDefIcon.Close();
+                    subKey.SetValue(null, "open");
+                    subKey.Close();
                 }
 
-                rkDefIcon = rkPDR.CreateSubKey(@"shell\open\command");
-                if (rkDefIcon != null)
+                subKey = protocolKey.CreateSubKey(@"shell\open\command");
+                if (subKey != null)
                 {
                     // "%1" receives the whole link the user opened, passed as one quoted argument.
                     string commandString = string.Format(@"""{0}"" ""%1""", this.ExecutableFile);
-                    rkDefIcon.SetValue(null, commandString);
-                    rkDefIcon.Close();
+                    subKey.SetValue(null, commandString);
+                    subKey.Close();
                 }
             }
         }
@@ -385,20 +383,20 @@ namespace SmartPrintInstaller
         /// </summary>
         private void InstallSmartPrintProtocolAdmin()
         {
-            using (Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.ClassesRoot)
+            using (Microsoft.Win32.RegistryKey classesRoot = Microsoft.Win32.Registry.ClassesRoot)
             {
-                Microsoft.Win32.RegistryKey rkPDR = localMachine.CreateSubKey(Installer.ProgramID.ToLower());
-                if (rkPDR != null)
+                Microsoft.Win32.RegistryKey protocolKey = classesRoot.CreateSubKey(Installer.ProgramID.ToLower());
+                if (protocolKey != null)
                 {
-                    rkPDR.SetValue("URL Protocol", "");
-                    rkPDR.SetValue(null, "URL:" + Installer.ProgramID.ToLower() + " Protocol"); //Default
+                    protocolKey.SetValue("URL Protocol", "");
+                    protocolKey.SetValue(null, "URL:" + Installer.ProgramID.ToLower() + " Protocol"); //Default
 
-                    Microsoft.Win32.RegistryKey rkDefIcon = rkPDR.CreateSubKey("DefaultIcon");
+                    Microsoft.Win32.RegistryKey rkDefIcon = protocolKey.CreateSubKey("DefaultIcon");
                     if (rkDefIcon != null)
                     {
                         rkDefIcon.SetValue("", ExecutableFile + ", 1");
                     }
-                    Microsoft.Win32.RegistryKey rkShell = rkPDR.CreateSubKey("shell");
+                    Microsoft.Win32.RegistryKey rkShell = protocolKey.CreateSubKey("shell");
                     if (rkShell != null)
                     {
 
@@ -458,9 +456,6 @@ namespace SmartPrintInstaller
             try
             {
                 this.DisplayInstallationStatus("Removing shortcuts.", false);
-                string desktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                string shellShortcut = Path.Combine(desktopFolder, ProgramID + ".lnk");
-
                 if (File.Exists(this.DesktopShortcutFile)) File.Delete(this.DesktopShortcutFile);
 
                 if (File.Exists(this.UserProgramsShortcutFile)) File.Delete(this.UserProgramsShortcutFile);
@@ -479,16 +474,16 @@ namespace SmartPrintInstaller
             {
                 this.DisplayInstallationStatus("Removing registry entries.", false);
 
-                using (RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser)
+                using (RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser)
                 {
-                    localMachine.DeleteSubKeyTree(this.UninstallRegistryKey, false);
+                    currentUser.DeleteSubKeyTree(this.UninstallRegistryKey, false);
                 }
 
-                using (RegistryKey localMachine = Microsoft.Win32.Registry.ClassesRoot)
+                using (RegistryKey classesRoot = Microsoft.Win32.Registry.ClassesRoot)
                 {
                     // Under ClassesRoot this resolves to the per-user key created at install when
                     // one exists there.
-                    localMachine.DeleteSubKeyTree(Installer.ProgramID.ToLower());
+                    classesRoot.DeleteSubKeyTree(Installer.ProgramID.ToLower());
                 }
             }
             catch(Exception ex)
